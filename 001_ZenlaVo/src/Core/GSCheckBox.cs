@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+
+namespace ZenlaVo.Core
+{
+	public class GSCheckBox:CheckBox
+	{
+		public string	Name = "";
+		public GSCheckBox()
+		{
+			}
+	}
+}

@@ -1,0 +1,4 @@
+namespace ZenlaVo.Core
+{
+	public delegate void mChatEvent(object eventdata);
+}
