@@ -253,9 +253,9 @@ namespace ZenlaVo.Core
             this.LogLockObject = new object();
             this.md5ForCrypt = new byte[0x10];
             this.settings_apppath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-            if (this.settings_apppath.IndexOf("file:\\") == 0)
+            if (this.settings_apppath.IndexOf("file:" + Path.DirectorySeparatorChar) == 0)
             {
-                this.settings_apppath = this.settings_apppath.Replace("file:\\", "");
+                this.settings_apppath = this.settings_apppath.Replace("file:\\", "").Replace("file:/", "/");
                 Global.RunningDevice = "PC";
             }
             this.settings_apppath = this.settings_apppath + @"\";
