@@ -17,9 +17,9 @@ namespace ZenlaVo.Tests
 		public readonly int Port;
 		readonly Process p;
 
-		public Server(string file, Func<int, string> args)
+		public Server(string file, Func<int, string> args, int port = 0)
 		{
-			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			TcpListener l = new TcpListener(IPAddress.Loopback, port);
 			l.Start();
 			Port = ((IPEndPoint)l.LocalEndpoint).Port;
 			l.Stop();
@@ -101,7 +101,12 @@ namespace ZenlaVo.Tests
 	public class IcqTests : IClassFixture<IcqServerFixture>
 	{
 		readonly IcqServerFixture f;
-		public IcqTests(IcqServerFixture f) { this.f = f; }
+		public IcqTests(IcqServerFixture f)
+		{
+			this.f = f;
+			// each test starts with no saved contact list
+			foreach (string cdb in Directory.GetFiles(Server.Here(""), "1000*.cdb")) File.Delete(cdb);
+		}
 
 		icqClient Login(Events ev, string uin, string pass)
 		{

@@ -211,6 +211,14 @@ namespace Drarolor
                         pvarPropVal = Password;
                         break;
 
+                    case (int)Props.propTargetUIN:
+                        pvarPropVal = TargetUIN;
+                        break;
+
+                    case (int)Props.propMessage:
+                        pvarPropVal = Message;
+                        break;
+
                     case (int)Props.propJDebug:
                         pvarPropVal = JDebug;
                         break;
