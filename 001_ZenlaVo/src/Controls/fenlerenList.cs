@@ -119,8 +119,9 @@ namespace ZenlaVo.Controls
 					Messages.contents.selected.selected = false;
 					Messages.contents.Invalidate();
 					selected = value;
-					selected.selected = true;
 					Messages.contents.selected = value;
+					if (value == null) return;
+					selected.selected = true;
 					Messages.contents.selected.selected = true;
 				}
 				else if ((selected != null)&&(selected == value))
@@ -230,14 +231,13 @@ namespace ZenlaVo.Controls
 			fenlerenListItem tlp = this[index];
 			int nHeight = tlp.Height;
 			Messages.contents.collection.Remove(tlp);
-			tlp.Dispose();
-			for(int i=index;i<Messages.contents.Controls.Count;i++)
+			for(int i=index;i<Messages.contents.collection.Count;i++)
 			{
 				int p = this[i].LCoord.Y - nHeight;
 				this[i].LCoord = new Point(this[i].LCoord.X, p);
-				Messages.contents.Height -= nHeight;
-				Messages.vs.Maximum -= nHeight;
 			}
+			Messages.contents.Height -= nHeight;
+			Messages.vs.Maximum -= nHeight;
 		}
 		
 		protected override void OnGotFocus(EventArgs e)

@@ -390,8 +390,8 @@ namespace ZenlaVo.Controls
 			Graphics gBuffer  = Graphics.FromImage(Buffer);
 			gBuffer.Clear(BackColor);
 			
-			int index = getFirstVisibleItem(topY);
-			int lastvi = getLastVisibleItem(index);
+			int index = collection.Count > 0 ? getFirstVisibleItem(topY) : 0;
+			int lastvi = collection.Count > 0 ? getLastVisibleItem(index) : -1;
 			
 			for (int i = index; i < lastvi+1; i++)
 			{

@@ -337,7 +337,7 @@ namespace ZenlaVo.Controls
 				if (rmItem == this.Selected)
 				{
 					OnBeforeSelectedIndexChanged(this, EventArgs.Empty);
-					SelectedIndex = index - 1;
+					SelectedIndex = index > 0 ? index - 1 : 0;
 				}
 
 				for (int i = index; i < Messages.contents.collection.Count; i++)

@@ -262,9 +262,9 @@ namespace ZenlaVo.Controls
 			canvasGraphics.Clear(BackColor);
 			Pen pen=	new Pen(Color.Black);
 
-			int FVIindex=this.getFirstVisibleItem(topX);
+			int FVIindex=collection.Count > 0 ? this.getFirstVisibleItem(topX) : 0;
 
-			int maxIndex=	getLastVisibleItem(FVIindex);
+			int maxIndex=	collection.Count > 0 ? getLastVisibleItem(FVIindex) : -1;
 
 			for (int i=FVIindex; i<(maxIndex+1); i++) 
 			{

@@ -137,7 +137,7 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 						fsz = g.MeasureString(s2,this._basefont);
 						// Text pending before the image is emitted first, with exactly its
 						// measured width, so the image starts right after it.
-						int j2=0;
+						int j2=res.Count-1;
 						if (s3 != String.Empty)
 						{
 							if (fsz.Height > maxh)maxh = (int)fsz.Height;					
@@ -153,13 +153,13 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 						// images_height tall.
 						if (maxleft2 < images_height)
 						{
-							res[j2].HOffset = maxh;
+							if (j2 >= cnt) res[j2].HOffset = maxh;
 
 							modleft1 = l1;
 							modtop+=maxh;maxh = images_height;
 							cnt =res.Count;
 						}
-						else if (res.Count>0) res[j2].HOffset = 0;
+						else if (j2 >= cnt) res[j2].HOffset = 0;
 
 						// An image raises the line height. For example, with 13 px text and
 						// images_height 16, blocks from cnt onward are stretched to 16.
@@ -256,8 +256,8 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 						else 
 						{
 							// проверим на единственность конца строки
-							int c = str1[i].IndexOf ("\r\n");
-							// c is taken from the untrimmed word. The text before the break closes
+							int c = str1[i].TrimStart(' ').IndexOf ("\r\n");
+							// c is taken from the word without the space added after an image. The text before the break closes
 							// the line, and the part of s5 from c on is written back to str1[i]. i
 							// is not advanced, so that part is laid out on the next line.
 							if (c != -1)

@@ -484,6 +484,7 @@ namespace ZenlaVo.Controls.fenlerenView
                                     {
                                         if (_SelectedNode == null) return;
                                         if (_SelectedNode.IsGroup) return;
+                                        if (_SelectedNode.parent == null) return;
                                         fenlerenViewTreeNode l_parent = _SelectedNode.parent;
                                         _SelectedNode = _SelectedNode.parent;
                                         SetCollapsedStatus(l_parent);

@@ -61,7 +61,7 @@ namespace ZenlaVo.Controls.fenlerenView
 
 			int index = Nodes.GetIndex(this);
 			if (index == Nodes.Count-1)
-				return Nodes.Add(node);
+				return Nodes.InsertAt(index + 1, node);
 			else
 			{
 				index++;

@@ -98,8 +98,7 @@ namespace ZenlaVo.Controls.fenlerenView
 							return InsertAt(index, node);
 						}
 				}
-				_elems.Insert(0, node); 
-				return 0;			
+				return InsertAt(index, node);
 		}
 
 		public void Remove(fenlerenViewTreeNode node)
