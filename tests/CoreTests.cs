@@ -201,13 +201,27 @@ namespace ZenlaVo.Tests
 		[Fact]
 		public void StatusImageIndexFallsBackToDefaultProtocol()
 		{
-			ImageStore s = Global.Images;
+			ImageStore s = Global.Images = new ImageStore();
 			int away = s.AddImage(new Bitmap(16, 16), "ST_ICQ_AWAY");
 			int house = s.AddImage(new Bitmap(16, 16), "ST_ICQ_HOME");
 			Assert.Equal(away, Global.GetStatusImageIndex("JABBER", "ICQ", mChatProtocolStatus.Away));
 			Assert.Equal(house, Global.GetStatusImageIndex("ICQ", "ICQ", mChatProtocolStatus.House));
 			Assert.Equal(-1, Global.GetStatusImageIndex("JABBER", "ICQ", mChatProtocolStatus.Evil));
 			Assert.Throws<ArgumentException>(() => s.AddImage(new Bitmap(16, 16), "ST_ICQ_AWAY"));
+		}
+
+		[Fact]
+		public void StatusIconsFromFolderOrResourceAssembly()
+		{
+			Global.Images = new ImageStore();
+			string dir = AppDomain.CurrentDomain.BaseDirectory + "Icons/";
+			Directory.CreateDirectory(dir);
+			new Bitmap(16, 16).Save(dir + "away.bmp");
+			Assert.Same(Global.Images.ImageList, new ContactList().LoadImages(dir));
+			Assert.Equal(24, Global.Images.ImageList.Images.Count);
+			Assert.Equal(2, Global.Images["ST_ICQ_AWAY"]);
+			Assert.Equal(12, Global.GetStatusImageIndex("JABBER", "ICQ", mChatProtocolStatus.Working));
+			Assert.Equal(23, Global.Images["INTF_MCHAT_TRAY"]);
 		}
 
 		[Fact]

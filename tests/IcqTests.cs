@@ -58,6 +58,9 @@ namespace ZenlaVo.Tests
 
 		void Add(object o)
 		{
+			// a contact is kept as it was when reported, since the client changes it later
+			ContactItem c = o as ContactItem;
+			if (c != null) o = new ContactItem { uin = c.uin, nickname = c.nickname, status = c.status };
 			lock (list) { list.Add(o); Monitor.PulseAll(list); }
 		}
 
@@ -70,7 +73,7 @@ namespace ZenlaVo.Tests
 				{
 					while (i >= list.Count)
 						if (!Monitor.Wait(list, end - DateTime.Now > TimeSpan.Zero ? end - DateTime.Now : TimeSpan.Zero))
-							throw new TimeoutException("no " + typeof(T).Name);
+							throw new TimeoutException("no " + typeof(T).Name + " in: " + string.Join(" | ", list.ConvertAll(o => o is ContactItem ? o.ToString() : o is mChatProtocolStatusMessage ? ((mChatProtocolStatusMessage)o).status + " " + ((mChatProtocolStatusMessage)o).data : o.GetType().Name)));
 					if (list[i] is T && match((T)list[i])) { T r = (T)list[i]; list.RemoveRange(0, i + 1); return r; }
 				}
 			}

@@ -67,6 +67,8 @@ static class Program
         }
         init.Done();
         Print("Done");
+        // like the host program, end the process even while connection threads wait for data
+        Environment.Exit(0);
         return 0;
     }
 
