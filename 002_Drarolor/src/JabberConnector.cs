@@ -175,7 +175,7 @@ namespace Drarolor.Jabber
                 To1C(ZenlaVo.JTypeMessage.FileTransferIn, Bare(from) + ";" + file.GetAttribute("name") + ";" + file.GetAttribute("size") + ";" + Text(file["desc"]));
             }
             else if (ns == NsIbb && type == "set") OnIbb(iq, q);
-            else if (outgoing[iqid] != null) OnFileAnswer(iqid, type);
+            else if (outgoing[iqid] != null && type != "get" && type != "set") OnFileAnswer(iqid, type);
             else if (type == "get" || type == "set")
                 Send("<iq type='error' to='" + Esc(from) + "' id='" + Esc(iqid) + "'><error type='cancel'><service-unavailable xmlns='urn:ietf:params:xml:ns:xmpp-stanzas'/></error></iq>");
         }

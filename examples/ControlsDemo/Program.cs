@@ -28,25 +28,25 @@ static class Program
 		foreach (GroupNode g in contacts.glist.Values) g.tn.Collapsed = false;
 		tree.ForceRefreshItems();
 
-		fenlerenTab tabs = new fenlerenTab { Bounds = new Rectangle(154, 0, 318, 220) };
+		fenlerenTab tabs = new fenlerenTab { Bounds = new Rectangle(154, 0, 318, 180) };
 		panel.Controls.Add(tabs);
 		fenlerenTabItem chatTab = tabs.AddItem("Chat", Color.White);
-		fenlerenTabItem listTab = tabs.AddItem("List", Color.White);
+		tabs.AddItem("Info", Color.White);
 
-		fenlerenView log = new fenlerenView(new Rectangle(0, 0, 318, 190), true);
+		fenlerenView log = new fenlerenView(new Rectangle(0, 0, 318, 150), true);
 		// a blank strip stands in where no smiley images are installed
 		log.Images = config.smileys ?? new Bitmap(16 * 27, 16);
 		log.AddItem("<b>Bob</b> > Hello, <i>Alice</i> :)", 1, Color.Black, config.incomingColor);
 		log.AddItem(":D <b>Alice</b> > Hi! ;)", 1, Color.Black, config.outgoingColor);
 		chatTab.tabsheet.Controls.Add(log);
 
-		fenlerenList list = new fenlerenList { Bounds = new Rectangle(0, 0, 318, 190) };
-		listTab.tabsheet.Controls.Add(list);
+		fenlerenList list = new fenlerenList { Bounds = new Rectangle(154, 184, 318, 100) };
+		panel.Controls.Add(list);
 		list.AddItem("First message", Color.White);
 		list.AddItem("Second message :)", Color.LightYellow);
 		list.AddItem("Third message", Color.White);
 
-		fenlerenTextBox box = new fenlerenTextBox { Bounds = new Rectangle(154, 226, 318, 60) };
+		fenlerenTextBox box = new fenlerenTextBox { Bounds = new Rectangle(154, 290, 318, 60) };
 		panel.Controls.Add(box);
 		box.Text = "Type a message here";
 

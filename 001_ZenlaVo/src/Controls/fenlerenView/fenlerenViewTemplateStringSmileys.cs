@@ -257,7 +257,7 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 						{
 							// проверим на единственность конца строки
 							int c = str1[i].TrimStart(' ').IndexOf ("\r\n");
-							// c is taken from the word without the space added after an image. The text before the break closes
+							// c is found past the space put after an image. The text before the break closes
 							// the line, and the part of s5 from c on is written back to str1[i]. i
 							// is not advanced, so that part is laid out on the next line.
 							if (c != -1)
