@@ -115,7 +115,7 @@ namespace Drarolor.Jabber
         public void RefuseFile(string jid, string file)
         {
             string[] offer = TakeOffer(jid, Path.GetFileName(file));
-            Send("<iq type='error' to='" + Esc(offer[0]) + "' id='" + Esc(offer[1]) + "'><error type='cancel'><forbidden xmlns='urn:ietf:params:xml:ns:xmpp-stanzas'/></error></iq>");
+            SendError(offer[0], offer[1], "forbidden");
         }
 
         public void SendFile(string jid, string file, string description)
@@ -177,7 +177,7 @@ namespace Drarolor.Jabber
             else if (ns == NsIbb && type == "set") OnIbb(iq, q);
             else if (outgoing[iqid] != null && type != "get" && type != "set") OnFileAnswer(iqid, type);
             else if (type == "get" || type == "set")
-                Send("<iq type='error' to='" + Esc(from) + "' id='" + Esc(iqid) + "'><error type='cancel'><service-unavailable xmlns='urn:ietf:params:xml:ns:xmpp-stanzas'/></error></iq>");
+                SendError(from, iqid, "service-unavailable");
         }
 
         // приём данных файла
@@ -186,7 +186,7 @@ namespace Drarolor.Jabber
             object[] f = (object[])incoming[q.GetAttribute("sid")];
             if (f == null)
             {
-                Send("<iq type='error' to='" + Esc(iq.GetAttribute("from")) + "' id='" + Esc(iq.GetAttribute("id")) + "'><error type='cancel'><item-not-found xmlns='urn:ietf:params:xml:ns:xmpp-stanzas'/></error></iq>");
+                SendError(iq.GetAttribute("from"), iq.GetAttribute("id"), "item-not-found");
                 return;
             }
             if (q.LocalName == "open") f[2] = new FileStream((string)f[1], FileMode.Create);
@@ -259,6 +259,12 @@ namespace Drarolor.Jabber
         {
             string from = iq.GetAttribute("from");
             Send("<iq type='result'" + (from == "" ? "" : " to='" + Esc(from) + "'") + " id='" + Esc(iq.GetAttribute("id")) + "'/>");
+        }
+
+        // отказ на запрос: condition - условие ошибки XMPP
+        private void SendError(string to, string iqid, string condition)
+        {
+            Send("<iq type='error' to='" + Esc(to) + "' id='" + Esc(iqid) + "'><error type='cancel'><" + condition + " xmlns='urn:ietf:params:xml:ns:xmpp-stanzas'/></error></iq>");
         }
 
         private void Send(string xml)
