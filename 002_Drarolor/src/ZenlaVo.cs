@@ -111,6 +111,7 @@ namespace Drarolor
         // Метод вызывается при прекращении работы объекта. 
         public void Done()
         {
+            jabber.XmppCon.Close();
             V8Data.V8Object = null;
             icqconnector.SaveContactList();
             icqconnector.ic.profile.Stop();
@@ -744,6 +745,8 @@ namespace Drarolor
         }
         public static void SendTo1CFromJabber(JTypeMessage t, string s)
         {
+            // a connection closed by Done reports after the host is gone
+            if (V8Data.AsyncEvent == null) return;
             switch (t)
             {
                 case JTypeMessage.Status:
