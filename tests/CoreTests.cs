@@ -264,6 +264,17 @@ namespace ZenlaVo.Tests
 			Assert.Equal(0xE8, ((byte[])tzi)[68]);
 			tzi.DaylightName = "Summer\0";
 			Assert.Equal("Summer", tzi.DaylightName);
+			tzi.DaylightName = "Sum";
+			tzi.StandardName = "Standard";
+			tzi.StandardName = "Std";
+			Assert.Equal("Sum", tzi.DaylightName);
+			Assert.Equal("Std", tzi.StandardName);
+
+			Assert.Equal(0, (int)Win32.WS.OVERLAPPED);
+			Assert.Equal(0x00CF0000, (int)Win32.WS.OVERLAPPEDWINDOW);
+			Assert.Equal(0x00020000, (int)Win32.WS.MINIMIZEBOX);
+			Assert.Equal(0x01000000, (int)Win32.WS.MAXIMIZE);
+			Assert.Equal(2 * IntPtr.Size, (int)System.Runtime.InteropServices.Marshal.OffsetOf(typeof(Win32.NMHDR), "code"));
 
 			Win32.BitmapInfoHeader h = new Win32.BitmapInfoHeader();
 			h.BitCount = 24; h.Compression = 3;

@@ -520,26 +520,32 @@ namespace ZenlaVo.Core
                 {
                     return;
                 }
-                while (str != null)
+                try
                 {
-                    str = str.Trim();
-                    if (str != string.Empty)
+                    while (str != null)
                     {
-                        strArray = str.Split(new char[] { '=' });
-                        if (strArray.Length > 2)
+                        str = str.Trim();
+                        if (str != string.Empty)
                         {
-                            int index = 2;
-                            while (index < strArray.Length)
+                            strArray = str.Split(new char[] { '=' });
+                            if (strArray.Length > 2)
                             {
-                                strArray[1] = strArray[1] + "=" + strArray[index];
-                                index++;
+                                int index = 2;
+                                while (index < strArray.Length)
+                                {
+                                    strArray[1] = strArray[1] + "=" + strArray[index];
+                                    index++;
+                                }
                             }
+                            if (strArray.Length > 1) this.SetField(strArray[0], strArray[1]);
                         }
-                        this.SetField(strArray[0], strArray[1]);
+                        str = reader.ReadLine();
                     }
-                    str = reader.ReadLine();
                 }
-                reader.Close();
+                finally
+                {
+                    reader.Close();
+                }
                 this.LoadLangDataFile(new string[0]);
             }
             else

@@ -143,7 +143,9 @@ namespace ZenlaVo.Core
 				{
 					if (File.Exists(s+@".ico")) 
 					{
-						Icon ik=new Icon(File.Open(path+filename+@".ico",FileMode.Open));
+						FileStream fs=File.Open(path+filename+@".ico",FileMode.Open);
+						Icon ik=new Icon(fs);
+						fs.Close();
 						Global.Images.AddIcon(ik,n);
 					}
 					else if (File.Exists(s+@".bmp")) 

@@ -29,7 +29,9 @@ namespace ZenlaVo.Core
 		}
 		public int AddIcon(string filename,string name)
 		{
-			System.Drawing.Icon ico = new System.Drawing.Icon( System.IO.File.Open(filename,System.IO.FileMode.Open) );
+			System.IO.FileStream fs = System.IO.File.Open(filename,System.IO.FileMode.Open);
+			System.Drawing.Icon ico = new System.Drawing.Icon( fs );
+			fs.Close();
 			return this.AddIcon(ico,name);
 		}
 		public int AddImage(System.Drawing.Bitmap bmp, string name)

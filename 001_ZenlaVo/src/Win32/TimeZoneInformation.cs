@@ -86,6 +86,7 @@ namespace ZenlaVo.Win32
                 // first 64 bytes.
                 value = value.TrimEnd('\0');
                 byte[] bytes2 = System.Text.ASCIIEncoding.Unicode.GetBytes(value);
+                Array.Clear(flatStruct, daylightNameOffset, daylightNameLengthBytes);
                 Buffer.BlockCopy(bytes2, 0, flatStruct, daylightNameOffset, Math.Min(bytes2.Length, daylightNameLengthBytes));
             }
         }
@@ -125,6 +126,7 @@ namespace ZenlaVo.Win32
             set
             {
                 byte[] bytes2 = System.Text.ASCIIEncoding.Unicode.GetBytes(value);
+                Array.Clear(flatStruct, standardNameOffset, standardNameLengthBytes);
                 Buffer.BlockCopy(bytes2, 0, flatStruct, standardNameOffset, Math.Min(bytes2.Length, standardNameLengthBytes));
             }
         }

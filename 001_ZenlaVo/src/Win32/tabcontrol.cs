@@ -15,7 +15,7 @@ namespace ZenlaVo.Win32
 	public struct NMHDR
 	{
 		public IntPtr hwndFrom;
-		public int idFrom;
+		public UIntPtr idFrom;
 		public int code;
 	}
 }

@@ -21,13 +21,13 @@ namespace ZenlaVo.Win32
 		DLGFRAME          =	0x00400000,
 		GROUP            =	0x00020000,
 		HSCROLL          =	0x00100000,
-		ICONIC           =	0x00100001,
-		MAXIMIZE          =	0x00100002,
-		MAXIMIZEBOX       =	0x00020000,
-		MINIMIZE          =	0x00020001,
-		MINIMIZEBOX       =	0x00010000,
-		OVERLAPPED        =	0x00C00000,
-		OVERLAPPEDWINDOW = 0x00C00000,
+		ICONIC           =	0x20000000,
+		MAXIMIZE          =	0x01000000,
+		MAXIMIZEBOX       =	0x00010000,
+		MINIMIZE          =	0x20000000,
+		MINIMIZEBOX       =	0x00020000,
+		OVERLAPPED        =	0x00000000,
+		OVERLAPPEDWINDOW = (0x00C00000|0x00080000|0x00040000|0x00020000|0x00010000),
 		POPUP            =	unchecked((int)0x80000000),
 		/// <summary>
 		/// unchecked is needed because 0x80000000 is larger than int.MaxValue. POPUPWINDOW is POPUP
@@ -38,8 +38,8 @@ namespace ZenlaVo.Win32
 		SYSMENU          =	0x00080000,
 		TABSTOP          =	0x00010000,
 		THICKFRAME        =	0x00040000,
-		TILED            =	0x00C00000,
-		TILEDWINDOW      =	(0x00C00000|0x00080000),
+		TILED            =	0x00000000,
+		TILEDWINDOW      =	(0x00C00000|0x00080000|0x00040000|0x00020000|0x00010000),
 		VISIBLE          =	0x10000000,
 		VSCROLL          =	0x00200000
 	}
