@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Xunit;
 using ZenlaVo.Controls;
@@ -35,11 +37,43 @@ namespace ZenlaVo.Tests
 			public void Key(Keys k) { OnKeyDown(new KeyEventArgs(k)); OnKeyUp(new KeyEventArgs(k)); }
 		}
 
+		class View : fenlerenView
+		{
+			public View(Rectangle r) : base(r, true) { Images = new Bitmap(16 * 27, 16); }
+			public VScrollBar Bar { get { return vs; } }
+			public void PaintNow() { OnPaint(new PaintEventArgs(Graphics.FromImage(new Bitmap(Width, Height)), ClientRectangle)); }
+			public void ClickAt(int x, int y)
+			{
+				OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+				OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+			}
+			public bool BufferReleased()
+			{
+				try { return bmp_buffer.Width < 0; } catch (ArgumentException) { return true; }
+			}
+		}
+
+		// a click that Windows Forms delivers to the control
+		static void Mouse(Control c, string handler)
+		{
+			MethodInfo m = typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance);
+			m.Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+		}
+
+		static string Texts(fenlerenView log, int from)
+		{
+			string texts = "";
+			for (int i = from; i < log.blocks.Count; i++) texts += "|" + log.blocks[i].Text.Trim();
+			return texts;
+		}
+
 		[Fact]
 		public void MessageList()
 		{
 			fenlerenList list = new fenlerenList { Bounds = new Rectangle(0, 0, 200, 300) };
 			Form f = Show(list);
+			Mouse(list.Messages.contents, "OnMouseDown");
+			Mouse(list.Messages.contents, "OnMouseUp");
 			fenlerenListItem a = list.AddItem("first", Color.White);
 			fenlerenListItem b = list.AddItem("second :)", Color.White);
 			fenlerenListItem c = list.AddItem("third", Color.White);
@@ -57,6 +91,9 @@ namespace ZenlaVo.Tests
 			list.Selected = null;
 			Assert.Null(list.Selected);
 			Assert.False(c.selected);
+
+			// an empty line adds a line of height
+			Assert.True(list.AddItem("one\n\ntwo", Color.White).Height > list.AddItem("one\ntwo", Color.White).Height);
 			f.Close();
 		}
 
@@ -75,10 +112,83 @@ namespace ZenlaVo.Tests
 			int n = log.blocks.Count;
 			log.AddItem(":) abc\r\ndef", 1, Color.Black, Color.White);
 			log.AddItem(":) ab\r\n", 1, Color.Black, Color.White);
-			string texts = "";
-			for (int i = n; i < log.blocks.Count; i++) texts += "|" + log.blocks[i].Text.Trim();
-			Assert.Equal("|:)|abc|def|:)|ab", texts);
+			Assert.Equal("|:)|abc|def|:)|ab", Texts(log, n));
 			Show(log).Close();
+
+			// a blank line stays; the word after a break inside a word stays apart from the next one
+			n = log.blocks.Count;
+			log.AddItem("abc\r\n\r\ndef", 1, Color.Black, Color.White);
+			Assert.Equal("|abc||def", Texts(log, n));
+			n = log.blocks.Count;
+			log.AddItem("abc\r\ndef ghi", 0, Color.Black, Color.White);
+			Assert.Equal("|abc|def ghi", Texts(log, n));
+		}
+
+		[Fact]
+		public void ChatLogWrapsLongWordsAndLines()
+		{
+			View log = new View(new Rectangle(0, 0, 300, 200));
+			string line = "";
+			for (int i = 0; i < 8; i++) line += "abcd ";
+			string word = new string('w', 200);
+			// after a line break a long word gets the whole line, in both templates
+			for (int t = 0; t < 2; t++)
+			{
+				int n = log.blocks.Count;
+				log.AddItem(line + "abcd\r\n " + word, t, Color.Black, Color.White);
+				Assert.True(log.blocks[n + 1].Text.Trim().Length > 20, Texts(log, n));
+			}
+			// a wrapped line keeps its text height when a smiley raises the next line
+			int m = log.blocks.Count;
+			log.AddItem(line + line + ":)", 1, Color.Black, Color.White);
+			Assert.True(log.blocks[m].ClientRectangle.Height < 16, log.blocks[m].ClientRectangle.Height.ToString());
+		}
+
+		[Fact]
+		public void ChatLogPaintsClicksAndReleases()
+		{
+			View log = new View(new Rectangle(10, 20, 300, 100));
+			for (int i = 0; i < 30; i++) log.AddItem("line " + i, 0, Color.Black, Color.White);
+			Assert.True(log.Bar.Visible);
+			log.Bar.Value = 5;
+			log.PaintNow();
+			fenlerenViewClickData clicked = null;
+			log.BlockClick += delegate(object s, fenlerenViewClickData d) { clicked = d; };
+			int doubles = 0;
+			log.OnDoubleClick += delegate { doubles++; };
+			log.ClickAt(20, 5);
+			Assert.Same(log.blocks[clicked.BlockID], clicked.block);
+			Assert.Equal("line 5", clicked.block.Text.Trim());
+			log.ClickAt(200, 80);
+			Assert.Equal(0, doubles);
+			log.ClickAt(200, 80);
+			Assert.Equal(1, doubles);
+
+			log.ScrollBarWidth = 20;
+			Assert.Equal(new Point(10, 20), log.Location);
+
+			string many = "";
+			for (int i = 0; i < 600; i++) many += "<b>a</b> ";
+			View tall = new View(new Rectangle(0, 0, 300, 2000));
+			tall.AddItem(many, 0, Color.Black, Color.White);
+			Assert.True(tall.blocks.Count > 512);
+			tall.PaintNow();
+
+			tall.Dispose();
+			Assert.True(tall.BufferReleased());
+
+			fenlerenView plain = new fenlerenView { Bounds = new Rectangle(0, 0, 200, 100) };
+			plain.AddItem("plain", 0, Color.Black, Color.White);
+			Show(plain).Close();
+			Unreferenced();
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static void Unreferenced()
+		{
+			new fenlerenView();
 		}
 
 		[Fact]
@@ -100,10 +210,42 @@ namespace ZenlaVo.Tests
 			tree.SelectedNode = root;
 			tree.Key(Keys.Space);
 			Assert.Same(root, tree.SelectedNode);
+			Assert.Equal(0, tree.Nodes[1].VisibleChildCount);
 			tree.SelectedNode = tree.Nodes[1];
 			tree.Key(Keys.Space);
 			Assert.True(tree.Nodes[0].Collapsed);
 			Assert.Same(tree.Nodes[0], tree.SelectedNode);
+
+			// a hidden node selects the next visible one
+			tree.SelectedNode = tree.Nodes[1];
+			Assert.Same(tree.Nodes[2], tree.SelectedNode);
+			// after Space the arrows move from the group
+			tree.SelectedNode = tree.Nodes[3];
+			tree.Key(Keys.Space);
+			tree.Key(Keys.Up);
+			Assert.Same(tree.Nodes[0], tree.SelectedNode);
+
+			// a disposed tree view leaves the message filters
+			new gsTreeView().Dispose();
+			Show(new Panel()).Close();
+		}
+
+		[Fact]
+		public void ContactTreeColumns()
+		{
+			fenlerenViewTree tree = new fenlerenViewTree();
+			fenlerenViewTreeNode g = new fenlerenViewTreeNode { Text = "G", IsGroup = true };
+			tree.Nodes.Add(g);
+			fenlerenViewTreeNode[] n = new fenlerenViewTreeNode[6];
+			string[] names = { "Ann", "Bob", "Cid", "Dan", "*IMG", "*IMG0,0 *IMG0,0 *IMG0,0 *IMG0,0 *IMG0,0 abc" };
+			for (int i = 0; i < 6; i++) g.Add(n[i] = new fenlerenViewTreeNode { Text = names[i] });
+			n[3].Visible = false;
+			tree.ForceRefreshItems();
+			// the indented pair lies side by side, the hidden last node is not laid out
+			Rectangle annEnd = n[0].blocks[n[0].blocks.Count - 1].ClientRectangle;
+			Assert.True(n[1].blocks[0].ClientRectangle.Left >= annEnd.Right);
+			Assert.True(n[2].blocks.Count > 0);
+			Assert.Equal(0, n[3].blocks.Count);
 		}
 
 		[Fact]
@@ -111,6 +253,9 @@ namespace ZenlaVo.Tests
 		{
 			fenlerenTab tabs = new fenlerenTab { Bounds = new Rectangle(0, 0, 300, 200) };
 			Form f = Show(tabs);
+			Control strip = ((fenlerenTabAutoScrollPanel)typeof(fenlerenTab).GetField("Messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tabs)).contents;
+			Mouse(strip, "OnMouseDown");
+			Mouse(strip, "OnMouseUp");
 			fenlerenTabItem one = tabs.AddItem("One", Color.White);
 			fenlerenTabItem two = tabs.AddItem("Two", Color.White);
 			Repaint(f);
@@ -122,6 +267,21 @@ namespace ZenlaVo.Tests
 			Assert.True(tabs.Controls.Contains(two.tabsheet));
 			Repaint(f);
 			f.Close();
+
+			fenlerenTabItem item = new fenlerenTabItem("x") { Text = "Three" };
+			fenlerenBitmap icons = new fenlerenBitmap { ImageData = new Bitmap(160, 16) };
+			icons.ImageSize = 16;
+			item.TabIcons = icons;
+			item.ImageIndex = 0;
+			int width = item.Width;
+			item.ImageIndex = -1;
+			Assert.Equal(-1, item.ImageIndex);
+			Assert.Equal(width - 16, item.Width);
+
+			fenlerenTabPanelEx panel = new fenlerenTabPanelEx();
+			panel.Add(item);
+			Mouse(panel, "OnMouseDown");
+			Assert.Same(item, panel.selected);
 		}
 
 		[Fact]
@@ -132,6 +292,10 @@ namespace ZenlaVo.Tests
 			int one = box.Height;
 			box.Text = "a much longer text that cannot fit on one line of this box";
 			Assert.True(box.Height > one);
+			box.Text = "a\nb";
+			int two = box.Height;
+			box.Text = "a\n\nb";
+			Assert.True(box.Height > two);
 			AutoResizePanel panel = new AutoResizePanel { Inset = 5, ResizeToParent = true };
 			Form f = new Form { ClientSize = new Size(200, 100) };
 			f.Controls.Add(panel);

@@ -16,6 +16,7 @@ namespace ZenlaVo.Controls
 	{
 		private int inset = 0;
 		private bool resizeToParent = false;
+		private Control oldParent;
 
 		public AutoResizePanel()
 		{
@@ -59,6 +60,8 @@ namespace ZenlaVo.Controls
 		protected override void OnParentChanged(EventArgs e)
 		{
 			base.OnParentChanged (e);
+			if (oldParent != null) oldParent.Resize -= new EventHandler(parent_Resize);
+			oldParent = this.Parent;
 			if (this.Parent != null)
 				this.Parent.Resize += new EventHandler(parent_Resize);
 			if (resizeToParent && Parent != null) 

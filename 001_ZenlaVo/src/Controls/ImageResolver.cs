@@ -35,7 +35,7 @@ namespace ZenlaVo.Controls
 				for (int i=0;i<this.wlist.Length;i+=2)
 				{
 					int t = word.IndexOf(wlist[i],0);
-					if (t>0)
+					if (t>=0)
 					{
 						pos = t;
 						slen = wlist[i].Length;

@@ -145,7 +145,7 @@ namespace ZenlaVo.Controls
                 { //если первое слово (слово больше всей ширины)
                     Height += (int)listItemSize.Height;
                 }
-                else if (listItemSize.Width + posX < newWidth)
+                else if (listItemSize.Width + posX <= newWidth)
                 {// слово помещается
                     if (nOtFirstLine)
                     {
@@ -168,9 +168,8 @@ namespace ZenlaVo.Controls
                         posX += (int)listItemSize.Width;
                     }
                     // A word ending in a newline closes the line: posX returns to the margin and
-                    // one more line height is added. A word that is only a newline has length 1
-                    // and is not counted here.
-                    if (txt.Length - 1 > 0 && txt[txt.Length - 1] == '\n')
+                    // one more line height is added, also for a word that is only a newline.
+                    if (txt.Length > 0 && txt[txt.Length - 1] == '\n')
                     {
                         posX = startX;
                         Height += (int)listItemSize.Height;
@@ -192,7 +191,7 @@ namespace ZenlaVo.Controls
                     {
                         posX += (int)listItemSize.Width;
                     }
-                    if (txt.Length - 1 > 0 && txt[txt.Length - 1] == '\n')
+                    if (txt.Length > 0 && txt[txt.Length - 1] == '\n')
                     {
                         posX = startX;
                         Height += (int)listItemSize.Height;
@@ -278,6 +277,7 @@ namespace ZenlaVo.Controls
             }
             set
             {
+                if (font != null && font != value) font.Dispose();
                 font = value;
                 if (font != null && Parent != null)
                 {

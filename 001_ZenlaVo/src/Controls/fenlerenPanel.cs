@@ -45,7 +45,8 @@ namespace ZenlaVo.Controls
 			Brush backBrush  = new SolidBrush(item.BackColor);
 
 			Point pt         = item.LCoord;
-			g.FillRectangle(backBrush, 0, pt.Y, Width, (pt.Y + item.Height));
+			g.FillRectangle(backBrush, 0, pt.Y, Width, item.Height);
+			backBrush.Dispose();
 
 			if (item.isBordered == true)
 			{
@@ -53,7 +54,7 @@ namespace ZenlaVo.Controls
 				Pen graypen      = new Pen(Color.Gray);
 				Pen blackpen     = new Pen(Color.Black);
 
-				g.DrawRectangle(lightpen, 0, pt.Y, Width, pt.Y + item.Height - 1);
+				g.DrawRectangle(lightpen, 0, pt.Y, Width, item.Height - 1);
 				g.DrawLine(graypen, 0, (pt.Y + item.Height) - 1, Width - 1, (pt.Y + item.Height) - 1);
 				g.DrawLine(graypen, Width - 1, pt.Y + 2, Width - 1, pt.Y + item.Height -1 );
 				if (item.selected)
@@ -61,6 +62,7 @@ namespace ZenlaVo.Controls
 					g.DrawLine(blackpen, 0, pt.Y + item.Height - 2,  Width - 2, pt.Y + item.Height - 2);
 					g.DrawLine(blackpen, Width - 2, pt.Y + 1 ,  Width - 2,  pt.Y + item.Height - 2);
 				}
+				lightpen.Dispose(); graypen.Dispose(); blackpen.Dispose();
 			}
 		}
 
@@ -78,7 +80,9 @@ namespace ZenlaVo.Controls
 
 				attributes.SetColorKey(Color.FromArgb(0, 0, 0), Color.FromArgb(0, 0, 0));
 				g.DrawImage(icon, rect, 0, 0, icon.Width, icon.Height, GraphicsUnit.Pixel, attributes);
+				icon.Dispose();
 			}
+			attributes.Dispose();
 		}
 		private void DrawSmile(Graphics g, int scale, int sindex, ref float cposX, ref float cposY, int MaxWidth)
 		{
@@ -99,6 +103,7 @@ namespace ZenlaVo.Controls
 				g.DrawImage(ConfigParser.Instance.smileys, rect, sindex*scale, 0, 
 					scale, scale, GraphicsUnit.Pixel, attributes); 
 			}
+			attributes.Dispose();
 			cposX += scale;
 		}
 
@@ -125,7 +130,7 @@ namespace ZenlaVo.Controls
 			string workString;
 			foreach (string st in sitem.textArr)
 			{
-				bool hasLn = (st.IndexOf("\n", 0) > 0);
+				bool hasLn = (st.IndexOf("\n", 0) >= 0);
 				workString = st.Replace("\n", "");
 				int ind = sitem.imgR.CheckWord(workString);
 				if (ind == -1)
@@ -200,6 +205,8 @@ namespace ZenlaVo.Controls
 				if (hasLn == false)
                     HeightSoFar = xEnd;
 			}
+			bBrush.Dispose();
+			attributes.Dispose();
 		}
 
 		private void DrawText(Graphics g, string word, ref float cposX, ref float cposY, int MaxWidth, Font font, Brush bBrush)
@@ -334,6 +341,7 @@ namespace ZenlaVo.Controls
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
+			if (collection.Count == 0) { base.OnMouseDown(e); return; }
 			int itemindex = getClickedItem(e.Y);
 			fenlerenListItem item = (fenlerenListItem)collection[itemindex];
 			SelectedEventArgs ea = new SelectedEventArgs(false);
@@ -361,6 +369,7 @@ namespace ZenlaVo.Controls
 
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
+			if (collection.Count == 0) { base.OnMouseUp(e); return; }
 			int itemindex = getClickedItem(e.Y);
 			fenlerenListItem item = (fenlerenListItem)collection[itemindex];
 			SelectedEventArgs ea = new SelectedEventArgs(true);

@@ -46,6 +46,7 @@ namespace ZenlaVo.Controls
 
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing) { font.Dispose(); bPen.Dispose(); }
 			base.Dispose(disposing);
 		}
 
@@ -399,6 +400,7 @@ namespace ZenlaVo.Controls
 		private void SelectLine_MouseUp(object sender, MouseEventArgs e)
 		{
 			MouseEventArgs mea = new MouseEventArgs(e.Button, 1, e.X, e.Y - Messages.vs.Value, 0);
+			if (selected == null) { OnMouseUp(mea); return; }
 			Point p = selected.LCoord;
 			int vi = Messages.vs.Value;
 			if(p.X < vi || p.X + selected.Width > vi + Messages.Width)

@@ -126,9 +126,11 @@ namespace ZenlaVo.Controls
             if (Core.ConfigParser.Instance.settings_vgamode){
                 modifier = 2;
             }
-			Bitmap bmp = new Bitmap(width, height);
+			Bitmap bmp = new Bitmap(1, 1);
 			Graphics g = Graphics.FromImage(bmp);
 			SizeF strsize = g.MeasureString(text,this.Font);			
+			g.Dispose();
+			bmp.Dispose();
 			height = (int)strsize.Height + 11*modifier;
 			width  = (int)strsize.Width + 6*modifier;
 			if (imageindex >= 0)
@@ -375,6 +377,7 @@ namespace ZenlaVo.Controls
 				int oldWidth = this.width;
 				if (value < 0)
 				{
+					imageindex = value;
 					this.CalculateWidth();		
 					int delta = width - oldWidth;
 					ChangedEventArgs args = new ChangedEventArgs(delta);

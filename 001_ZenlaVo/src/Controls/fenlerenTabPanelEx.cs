@@ -190,7 +190,7 @@ namespace ZenlaVo.Controls
 
 		protected virtual void OnSelectedChanged(SelectedEventArgs e)
 		{
-			this.selectedChangedHandler(this.selected,e);
+			if (selectedChangedHandler != null) this.selectedChangedHandler(this.selected,e);
 		}
 
 		public delegate void SelectedHandler(object sender,SelectedEventArgs e);
@@ -219,6 +219,7 @@ namespace ZenlaVo.Controls
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
+			if (collection.Count==0) { base.OnMouseDown (e); return; }
 			int index=this.getClickedItem(e.X);
 			fenlerenTabItem tmpItem=(fenlerenTabItem)collection[index];
 			SelectedEventArgs e1=new SelectedEventArgs(true);
@@ -241,6 +242,7 @@ namespace ZenlaVo.Controls
 
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
+			if (collection.Count==0) { base.OnMouseUp (e); return; }
 			int index=this.getClickedItem(e.X);
 			fenlerenTabItem tmpItem=(fenlerenTabItem)collection[index];
 			SelectedEventArgs e1=new SelectedEventArgs(true);

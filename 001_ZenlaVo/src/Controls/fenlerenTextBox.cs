@@ -16,6 +16,7 @@ namespace ZenlaVo.Controls
 		private string text;
 		private string[] textArr;
 		private Pen wPen;
+		private Control oldParent;
 
 		public fenlerenTextBox()
 		{
@@ -55,7 +56,7 @@ namespace ZenlaVo.Controls
 				
 				if (currentX==x && size.Width+currentX > Width)
 					Height += (int)size.Height;
-				else if (size.Width+currentX < Width)
+				else if (size.Width+currentX <= Width)
 				{
 					if (isFirstLine)
 					{
@@ -71,7 +72,7 @@ namespace ZenlaVo.Controls
 						currentX += (int)size.Width + space;
 					else
 						currentX += (int)size.Width;
-					if (str.Length-1>0 && str[str.Length-1]=='\n')
+					if (str.Length>0 && str[str.Length-1]=='\n')
 					{
 						currentX = x;
 						Height += (int)size.Height;
@@ -87,7 +88,7 @@ namespace ZenlaVo.Controls
 						currentX += (int)size.Width + space;
 					else
 						currentX += (int)size.Width;
-					if (str.Length-1>0 && str[str.Length-1]=='\n')
+					if (str.Length>0 && str[str.Length-1]=='\n')
 					{
 						currentX = x;
 						Height += (int)size.Height;
@@ -169,6 +170,8 @@ namespace ZenlaVo.Controls
 		protected override void OnParentChanged (EventArgs e)
 		{
 			base.OnParentChanged (e);
+			if (oldParent != null) oldParent.Resize -= new EventHandler(parent_Resize);
+			oldParent = Parent;
 			if (Parent != null)
 			{
 				Parent.Resize += new EventHandler(parent_Resize);
@@ -197,8 +200,7 @@ namespace ZenlaVo.Controls
 
 		private void PrepareText()
 		{
-			text = text.Replace("\n","\n ");
-			textArr = text.Split(' ');
+			textArr = text.Replace("\n","\n ").Split(' ');
 			if (textArr.Length == 0)
 				textArr.SetValue(text,0);
 		}

@@ -2,7 +2,7 @@
  * Supplies a tree view that raises its own OnDoubleClick event by watching the application's
  * message queue, plus two attributes that carry a text for configuration sets and display names.
  * Each gsTreeView registers itself as an application-wide message filter when it is constructed,
- * so every message posted to the application passes through PreFilterMessage.
+ * so every message posted to the application passes through PreFilterMessage; Dispose removes it.
  */
 using System;
 using System.Windows.Forms;
@@ -19,6 +19,12 @@ namespace ZenlaVo.Core
         }
 
         public event EventHandler OnDoubleClick;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) System.Windows.Forms.Application.RemoveMessageFilter(this);
+            base.Dispose(disposing);
+        }
 
         #region IMessageFilter Members
 

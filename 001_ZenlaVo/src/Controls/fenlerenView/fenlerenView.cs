@@ -86,6 +86,13 @@ namespace ZenlaVo.Controls.fenlerenView
 
 			if(this.DefaultColorSolidBrush == null)
 				this.DefaultColorSolidBrush = new SolidBrush(this._DefaultBackColor);
+
+			// fenlerenViewTree builds its own collections.
+			if(this.GetType() == typeof(fenlerenView))
+			{
+				this.DefaultFont = base.Font;
+				this.InitComponent(true, true);
+			}
 		}
 
 		/// <summary>
@@ -244,12 +251,16 @@ namespace ZenlaVo.Controls.fenlerenView
 			}
 		}
 		/// <summary>
-		/// Деструктор
+		/// Освобождает буфера, кисть, колонку прокрутки и таймер
 		/// </summary>
-		~fenlerenView()
+		protected override void Dispose(bool disposing)
 		{
-			this.gr_buffer.Dispose();
-			this.bmp_buffer.Dispose();
+			if(!disposing) { base.Dispose(disposing); return; }
+			if(this.bmp_buffer != null)
+			{
+				this.gr_buffer.Dispose();
+				this.bmp_buffer.Dispose();
+			}
 			this.DefaultColorSolidBrush.Dispose();
 			if(this.vs != null) 
 			{
@@ -263,7 +274,7 @@ namespace ZenlaVo.Controls.fenlerenView
 			this.timer.Tick -= new System.EventHandler(this.timer_Tick);
 			this.timer.Enabled = false;
 			this.timer.Dispose();
-			this.Dispose();
+			base.Dispose(disposing);
 		}
 
 		/// <summary>
@@ -450,7 +461,7 @@ namespace ZenlaVo.Controls.fenlerenView
 			this.timer.Enabled = false;
 			long elapsed_ticks = DateTime.Now.Ticks - this._endmove_ticks;
 			this._endmove_ticks = DateTime.Now.Ticks;
-			bool is_dc = (elapsed_ticks <= SystemInformation.DoubleClickTime * TimeSpan.TicksPerMillisecond && PointInDCSize(e.X, e.Y, this._startmove));
+			bool is_dc = (elapsed_ticks <= SystemInformation.DoubleClickTime * TimeSpan.TicksPerMillisecond && PointInDCSize(e.X, e.Y, this._endmove));
 
 			this._endmove = new Point(e.X, e.Y);
 			this._mousedown = false;
@@ -469,6 +480,7 @@ namespace ZenlaVo.Controls.fenlerenView
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			this.paint_blocks_count = 0;
+			this.paint_blocks_offset = 0;
 			
 			//очищаем фон
 			if(this.Background == null)
@@ -483,6 +495,7 @@ namespace ZenlaVo.Controls.fenlerenView
 			for(int BlocksCounter = 0; BlocksCounter < blocks.Count;BlocksCounter++)
 			{
 				fenlerenViewBlock prnblock = blocks[BlocksCounter];
+				if(this.paint_blocks_count == out_blocks.Length) Array.Resize(ref out_blocks, out_blocks.Length * 2);
 				out_blocks[this.paint_blocks_count] = prnblock;
 				if(skip)
 				{
@@ -499,6 +512,7 @@ namespace ZenlaVo.Controls.fenlerenView
 					{
 						SkipBlocks++;
 						skip = SkipBlocks < this.vs.Value;
+						if(!skip) this.paint_blocks_offset = BlocksCounter + 1;
 						continue;
 					}
 				}
@@ -763,7 +777,7 @@ namespace ZenlaVo.Controls.fenlerenView
 		public int ScrollBarWidth
 		{
 			get {return this.vs.Width; }
-			set { this.vs.Width = value; this.SetSize(this.ClientRectangle); }
+			set { this.vs.Width = value; this.SetSize(this.Bounds); }
 		}
 		public string SelectedText
 		{

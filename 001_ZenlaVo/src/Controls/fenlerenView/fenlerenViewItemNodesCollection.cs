@@ -102,6 +102,7 @@ namespace ZenlaVo.Controls.fenlerenView
 						xi1 = x[j];
 						j++;
 						if (xi1.Visible) break;
+						xi1 = null;
 					}
 					if ((xi1!=null)&&(!xi1.IsGroup)&&(xi1.Level>=xi.Level))
 					{

@@ -55,8 +55,8 @@ namespace ZenlaVo.Controls.fenlerenView
 				int start = 0;
 				int offset = 0;
 
-				// A leading int is a pixel indent. It is taken from the width, shifts the first
-				// column right, and is not laid out itself.
+				// A leading int is a pixel indent. It is taken from the width, shifts the
+				// columns right, and is not laid out itself.
 				if (values[0].GetType()==typeof(int))
 				{
 					offset = (int)values[0];
@@ -96,7 +96,7 @@ namespace ZenlaVo.Controls.fenlerenView
 					int t = 0;
 					
 					x = (mi-start) * (width+column_space);
-					if (mi==start) x+=offset;
+					x+=offset;
 
 					if (mi==items-1) 
 					{
@@ -189,7 +189,7 @@ namespace ZenlaVo.Controls.fenlerenView
 						// dropped.
 						if (bounds.Width>lx) 
 						{
-							while (bounds.Width > lx)
+							while (bounds.Width > lx && chk!=string.Empty)
 							{
 								// если не влезает, отрезаем по одному символу
 								if (chk!=string.Empty) chk = chk.Substring(0,chk.Length-1);
@@ -243,8 +243,8 @@ namespace ZenlaVo.Controls.fenlerenView
 		{
 			// Images come from a grid of square cells images_height wide. OPEN, CLOSE and SPACE
 			// are the first three cells of the top row, and *IMGc,r picks column c, row r. With
-			// 16-pixel cells, *IMG3,2 gives (48, 32, 16, 16). Non-numeric parts or a missing comma
-			// make the parse throw.
+			// 16-pixel cells, *IMG3,2 gives (48, 32, 16, 16). With non-numeric parts or a missing
+			// comma the word stays text.
 			if (word == "*OPEN*") return new Rectangle(0,0,this.images_height,this.images_height);
 			if (word == "*CLOSE*") return new Rectangle(this.images_height,0,this.images_height,this.images_height);
 			if (word == "*SPACE*") return new Rectangle(this.images_height*2,0,this.images_height,this.images_height);
@@ -252,9 +252,9 @@ namespace ZenlaVo.Controls.fenlerenView
 			{
 				string cpy = word.Substring(4);
 				string[] cpys = cpy.Split(',');
-				int col = Convert.ToInt32(cpys[0]);
-				int row = Convert.ToInt32(cpys[1]);
-				return new Rectangle(this.images_height * col, this.images_height*row, this.images_height, this.images_height);					
+				int col, row;
+				if (cpys.Length > 1 && int.TryParse(cpys[0], out col) && int.TryParse(cpys[1], out row))
+					return new Rectangle(this.images_height * col, this.images_height*row, this.images_height, this.images_height);					
 			}
 			// Any other word yields an empty rectangle, which CalcModule treats as text.
 			return new Rectangle(0,0,0,0);

@@ -114,22 +114,19 @@ private int AddBlock(ImgsViewBlockCollection coll,string lb,
 						i++;
 						continue;
 					}
-					// Splits a word at its first CRLF. The part after the break is prepended to
-					// the next word, and the array grows by one slot when this is the last word.
+					// Splits a word at its first CRLF. The part after the break goes into a new
+					// slot after it, so it stays a word of its own.
 					// The current word keeps only its text plus "\r\n", which the fit branch later
 					// turns into a line break.
 					int ck1 = str1[i].IndexOf("\r\n");
 					if (ck1 != -1)
 					{
-					   	if (i == str1.Length-1)
-						{
-							String[] newstr1 = new String[str1.Length+1];
-							str1.CopyTo(newstr1,0);
-							str1 = newstr1;
-						}
-						if (str1[i+1] == null) str1[i+1] = String.Empty;
+						String[] newstr1 = new String[str1.Length+1];
+						Array.Copy(str1,newstr1,i+1);
+						Array.Copy(str1,i+1,newstr1,i+2,str1.Length-i-1);
+						str1 = newstr1;
 						
-						str1[i+1] = str1[i].Substring(ck1+2)+str1[i+1];
+						str1[i+1] = str1[i].Substring(ck1+2);
 						str1[i] = str1[i].Substring(0,ck1)+"\r\n";
 					    s5 = str1[i].Replace("\r\n","");
 					}
@@ -148,12 +145,14 @@ private int AddBlock(ImgsViewBlockCollection coll,string lb,
 						{
 							if (fsz.Height > maxh)maxh = (int)fsz.Height;					   
 							int j = AddBlock(res,s3,modleft1,modtop,maxh,_width-modleft1);
+							cnt = res.Count;
 							modleft1 = l1;
 							maxleft2 = _width;
 							modleft = l1;
 							modtop+=maxh;
 							s3 = String.Empty;
 							s2 = String.Empty;
+							maxh = 0;
 						}
 						else if (modleft1>l1)
 						{
@@ -175,7 +174,7 @@ private int AddBlock(ImgsViewBlockCollection coll,string lb,
 							// one by one until the measured width reaches maxleft2 or the word
 							// ends. That prefix becomes a block, and the rest is written back to
 							// str1[i] for the next line.
-							maxleft2 = _width - modleft;
+							maxleft2 = _width - modleft1;
 							s2 = s3;
 							String sx1 = s5[0].ToString();
 							int j1 = 1;

@@ -197,12 +197,14 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 							{
 								if (fsz.Height > maxh)maxh = (int)fsz.Height;					   
 								int j1 = AddBlock(res,s3,modleft1,modtop,maxh,_width-modleft1);
+								cnt = res.Count;
 								modleft1 = l1;
 								maxleft2 = _width;
 								modleft = l1;
 								modtop+=maxh;
 								s3 = String.Empty;
 								s2 = String.Empty;
+								maxh = 0;
 							}
 							else if (modleft1>l1)
 							{
@@ -220,7 +222,7 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 								// The word alone is too wide, so it is cut at the last character
 								// that fits. The remainder goes back into str1[i] for the next
 								// line.
-								maxleft2 = _width - modleft;
+								maxleft2 = _width - modleft1;
 								s2 = s3;
 								String sx1 = s5[0].ToString();
 								int j1 = 1;
@@ -258,8 +260,8 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 							// проверим на единственность конца строки
 							int c = str1[i].TrimStart(' ').IndexOf ("\r\n");
 							// c is found past the space put after an image. The text before the break closes
-							// the line, and the part of s5 from c on is written back to str1[i]. i
-							// is not advanced, so that part is laid out on the next line.
+							// the line, and the word after the break, further breaks kept, is written
+							// back to str1[i]. i is not advanced, so that part is laid out on the next line.
 							if (c != -1)
 							{
 								if (fsz.Height > maxh)
@@ -268,7 +270,7 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 									for(j=cnt;j<res.Count;j++)
 										res[j].ClientRectangle.Height = maxh;
 								}
-								str1[i] = s5.Substring(c);
+								str1[i] = str1[i].TrimStart(' ').Substring(c + 2);
 								s3+=s5.Substring(0,c);
 								AddBlock(res,s3,modleft1,modtop,maxh,_width-modleft1);
 								cnt = res.Count;

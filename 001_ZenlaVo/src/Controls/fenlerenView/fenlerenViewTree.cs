@@ -243,10 +243,10 @@ namespace ZenlaVo.Controls.fenlerenView
             return true;
         }
 
-        ~fenlerenViewTree()
+        protected override void Dispose(bool disposing)
         {
-            BlockClick -= new fenlerenViewOnClick(fenlerenViewTree_BlockClick);
-            Dispose();
+            if (disposing) BlockClick -= new fenlerenViewOnClick(fenlerenViewTree_BlockClick);
+            base.Dispose(disposing);
         }
 
         /// <summary>
@@ -487,6 +487,7 @@ namespace ZenlaVo.Controls.fenlerenView
                                         if (_SelectedNode.parent == null) return;
                                         fenlerenViewTreeNode l_parent = _SelectedNode.parent;
                                         _SelectedNode = _SelectedNode.parent;
+                                        _SelectedIndex = Nodes.GetIndex(l_parent);
                                         SetCollapsedStatus(l_parent);
                                     }
                 // The highlight moves by clearing the old node's text blocks, updating node and
@@ -676,9 +677,9 @@ namespace ZenlaVo.Controls.fenlerenView
 
         /// <summary>
         /// Setting clears the old highlight and looks up the node's index. If the node is hidden,
-        /// it selects the visible node found by NextVisible from index+1, so the search starts two
-        /// places on, or clears the selection if there is none. Setting null only clears the
-        /// highlight and leaves _SelectedIndex unchanged. No event is raised.
+        /// it selects the next visible node after it, or clears the selection if there is none.
+        /// Setting null only clears the highlight and leaves _SelectedIndex unchanged. No event is
+        /// raised.
         /// </summary>
         public fenlerenViewTreeNode SelectedNode
         {
@@ -695,7 +696,7 @@ namespace ZenlaVo.Controls.fenlerenView
                     _SelectedIndex = Nodes.GetIndex(_SelectedNode);
                     if (!_SelectedNode.Visible)
                     {
-                        int v_ind=NextVisible(_SelectedIndex + 1);
+                        int v_ind=NextVisible(_SelectedIndex);
                         if (v_ind != -1)
                         {
                             _SelectedIndex = v_ind;

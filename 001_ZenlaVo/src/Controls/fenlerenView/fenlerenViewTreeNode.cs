@@ -168,9 +168,9 @@ namespace ZenlaVo.Controls.fenlerenView
 			set
 			{
 				this._image = string.Empty;
+				_imageindex = value;
 				if (value>=0)
 				{
-					_imageindex = value;
 					int y = value/_image_line_count;
 					int x = value - y*_image_line_count;
 					_image = "*IMG" + x.ToString()+","+y.ToString();
@@ -261,7 +261,7 @@ namespace ZenlaVo.Controls.fenlerenView
 					int Cnt = 0;
 					while(index<Nodes.Count)
 					{
-						if (Nodes[index].Level==Level) return Cnt;
+						if (Nodes[index].Level<=Level) return Cnt;
 						if (Nodes[index].RVisible) Cnt++;
 						index++;
 					}
