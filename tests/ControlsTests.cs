@@ -266,6 +266,10 @@ namespace ZenlaVo.Tests
 			Assert.False(tabs.Controls.Contains(one.tabsheet));
 			Assert.True(tabs.Controls.Contains(two.tabsheet));
 			Repaint(f);
+			tabs.RemoveItem(0);
+			Assert.Null(tabs.Selected);
+			Assert.False(tabs.Controls.Contains(two.tabsheet));
+			Repaint(f);
 			f.Close();
 
 			fenlerenTabItem item = new fenlerenTabItem("x") { Text = "Three" };

@@ -339,6 +339,7 @@ namespace ZenlaVo.Controls
 				{
 					OnBeforeSelectedIndexChanged(this, EventArgs.Empty);
 					SelectedIndex = index > 0 ? index - 1 : 0;
+					if (Messages.contents.collection.Count == 0) { Selected = null; selected = null; Messages.contents.selected = null; }
 				}
 
 				for (int i = index; i < Messages.contents.collection.Count; i++)
