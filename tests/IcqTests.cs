@@ -64,6 +64,7 @@ namespace ZenlaVo.Tests
 			lock (list) { list.Add(o); Monitor.PulseAll(list); }
 		}
 
+		// drops the match and the earlier events of its kind; events of other kinds stay for later waits
 		public T Wait<T>(Func<T, bool> match)
 		{
 			DateTime end = DateTime.Now.AddSeconds(15);
@@ -74,7 +75,7 @@ namespace ZenlaVo.Tests
 					while (i >= list.Count)
 						if (!Monitor.Wait(list, end - DateTime.Now > TimeSpan.Zero ? end - DateTime.Now : TimeSpan.Zero))
 							throw new TimeoutException("no " + typeof(T).Name + " in: " + string.Join(" | ", list.ConvertAll(o => o is ContactItem ? o.ToString() : o is mChatProtocolStatusMessage ? ((mChatProtocolStatusMessage)o).status + " " + ((mChatProtocolStatusMessage)o).data : o.GetType().Name)));
-					if (list[i] is T && match((T)list[i])) { T r = (T)list[i]; list.RemoveRange(0, i + 1); return r; }
+					if (list[i] is T && match((T)list[i])) { T r = (T)list[i]; for (int j = i; j >= 0; j--) if (list[j] is T) list.RemoveAt(j); return r; }
 				}
 			}
 		}
