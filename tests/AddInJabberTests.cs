@@ -48,7 +48,7 @@ namespace ZenlaVo.Tests
 		public void Dispose() { Prosody.Dispose(); }
 	}
 
-	// Jobs 9-17 (Jabber) of the add-in, against prosody
+	// The Jabber methods of the add-in, against prosody
 	public class AddInJabberTests : IClassFixture<ProsodyFixture>
 	{
 		const string E = "ExternalEvent\tDrarolorJabber\t";

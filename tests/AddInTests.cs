@@ -77,7 +77,7 @@ namespace ZenlaVo.Tests
 		}
 	}
 
-	// Jobs 1-8 and 17 (ICQ) of the add-in
+	// The add-in loaded and unloaded, its properties and ICQ methods, also through a proxy
 	public class AddInIcqTests : IClassFixture<IcqServerFixture>
 	{
 		readonly IcqServerFixture f;

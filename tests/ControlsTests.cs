@@ -9,7 +9,7 @@ using ZenlaVo.Core;
 
 namespace ZenlaVo.Tests
 {
-	// Job 23: the controls
+	// The controls
 	public class ControlsTests
 	{
 		// shows the control in a form and lets Windows Forms paint it; Mono disposes a form

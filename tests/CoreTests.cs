@@ -10,7 +10,7 @@ using ZenlaVo.Controls.fenlerenView;
 
 namespace ZenlaVo.Tests
 {
-	// Jobs 18-22: the core library through its public calls
+	// The core library through its public calls
 	public class CoreTests
 	{
 		static ContactItem Contact(string uin, string nick, string group, ulong gtag, mChatProtocolStatus st)
