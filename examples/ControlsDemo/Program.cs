@@ -1,4 +1,4 @@
-// Example of the 001 controls: a contact tree loaded from a .cdb file (first argument, default
+// Example of the ZenlaVo controls: a contact tree loaded from a .cdb file (first argument, default
 // contacts.cdb), a chat log with formatting and smileys, a message list, tabs and a text box, all
 // inside an AutoResizePanel. Usage: ControlsDemo.exe [contacts.cdb]
 using System;
