@@ -443,11 +443,11 @@ namespace ZenlaVo.Core
             lpOutBuf[0] = 0;
             lpOutBuf[1] = 1;
             KernelIoControl(IOCTL_HAL_GET_DEVICEID, IntPtr.Zero, 0, lpOutBuf, nOutBufSize, ref lpBytesReturned);
-            int num4 = BitConverter.ToInt32(lpOutBuf, 4);
+            int presetIDOffset = BitConverter.ToInt32(lpOutBuf, 4);
             int startIndex = BitConverter.ToInt32(lpOutBuf, 12);
-            int num8 = BitConverter.ToInt32(lpOutBuf, 0x10);
-            builder.Append(string.Format("{0:X8}{1:X4}{2:X4}{3:X4}", new object[] { BitConverter.ToInt32(lpOutBuf, num4), BitConverter.ToInt16(lpOutBuf, num4 + 4), BitConverter.ToInt16(lpOutBuf, num4 + 6), BitConverter.ToInt16(lpOutBuf, num4 + 8) }));
-            for (int i = startIndex; i < (startIndex + num8); i++)
+            int platformIDBytes = BitConverter.ToInt32(lpOutBuf, 0x10);
+            builder.Append(string.Format("{0:X8}{1:X4}{2:X4}{3:X4}", new object[] { BitConverter.ToInt32(lpOutBuf, presetIDOffset), BitConverter.ToInt16(lpOutBuf, presetIDOffset + 4), BitConverter.ToInt16(lpOutBuf, presetIDOffset + 6), BitConverter.ToInt16(lpOutBuf, presetIDOffset + 8) }));
+            for (int i = startIndex; i < (startIndex + platformIDBytes); i++)
             {
                 builder.Append(string.Format("{0:X2}", lpOutBuf[i]));
             }
@@ -605,14 +605,14 @@ namespace ZenlaVo.Core
             {
                 this.settings_codepage = Convert.ToInt32(langValue);
             }
-            string str3 = "smileys.gif";
+            string smileysFile = "smileys.gif";
             if (this.settings_vgamode)
             {
-                str3 = "smileys_vga.gif";
+                smileysFile = "smileys_vga.gif";
             }
-            if (File.Exists(this.settings_apppath + str3))
+            if (File.Exists(this.settings_apppath + smileysFile))
             {
-                this.smileys = new Bitmap(this.settings_apppath + str3);
+                this.smileys = new Bitmap(this.settings_apppath + smileysFile);
             }
         }
 
@@ -620,14 +620,14 @@ namespace ZenlaVo.Core
         {
             StreamReader reader=null;
             string s = null;
-            bool flag4 = true;
+            bool clearData = true;
             if (filename.Length >= 1)
             {
                 try
                 {
                     reader = new StreamReader(filename[0], Encoding.Unicode);
                     s = reader.ReadLine();
-                    flag4 = false;
+                    clearData = false;
                 }
                 catch
                 {
@@ -650,7 +650,7 @@ namespace ZenlaVo.Core
                     return;
                 }
             }
-            if (flag4)
+            if (clearData)
             {
                 this.lang_data.Clear();
             }
@@ -701,8 +701,8 @@ namespace ZenlaVo.Core
             {
                 if (info.IsDefined(typeof(gsIncludeInConfig), true))
                 {
-                    string str2 = info.GetValue(this).ToString();
-                    str = str + info.Name + "=" + str2 + "\r\n";
+                    string value = info.GetValue(this).ToString();
+                    str = str + info.Name + "=" + value + "\r\n";
                 }
             }
             IDictionaryEnumerator enumerator = this.plugin_settings.GetEnumerator();

@@ -22,9 +22,7 @@ namespace ZenlaVo.Core
             int index = 0;
             try
             {
-                IntPtr lParam = m.LParam;
-                index = lParam.ToInt32() / 0x10000;
-                int num2 = m.LParam.ToInt32();
+                index = m.LParam.ToInt32() / 0x10000;
             }
             catch
             {

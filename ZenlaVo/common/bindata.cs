@@ -9,31 +9,31 @@ namespace ZenlaVo.common
     {
         public static string ByteToHex(byte num)
         {
-            byte nb = (byte) (((float) num) / 16f);
-            byte num2 = (byte) (num - ((short) (nb * 0x10)));
-            return (NibbleToHex(nb) + NibbleToHex(num2));
+            byte high = (byte) (num / 0x10);
+            byte low = (byte) (num - high * 0x10);
+            return NibbleToHex(high) + NibbleToHex(low);
         }
 
         public static string IntToHex(ushort num)
         {
-            byte num2 = (byte) (((float) num) / 256f);
-            byte num3 = (byte) (num - ((ushort) (num2 * 0x100)));
-            return (ByteToHex(num2) + ByteToHex(num3));
+            byte high = (byte) (num / 0x100);
+            byte low = (byte) (num - high * 0x100);
+            return ByteToHex(high) + ByteToHex(low);
         }
 
         public static void LogBufferInHex(byte[] buf, int length)
         {
             ushort index = 0;
-            ushort num2 = 0;
+            ushort column = 0;
             string note = IntToHex(index) + " ";
             while (index < length)
             {
                 note = note + "0x" + ByteToHex(buf[index]) + ", ";
-                index = (ushort) (index + 1);
-                num2 = (ushort) (num2 + 1);
-                if (num2 == 0x10)
+                index++;
+                column++;
+                if (column == 0x10)
                 {
-                    num2 = 0;
+                    column = 0;
                     ConfigParser.Instance.Log(note);
                     note = IntToHex(index) + " ";
                 }
@@ -79,27 +79,27 @@ namespace ZenlaVo.common
 
         public static ushort ReadRWord(MemoryStream pck)
         {
-            byte num = (byte) pck.ReadByte();
-            byte num2 = (byte) pck.ReadByte();
-            return (ushort) ((num2 * 0x100) + num);
+            byte low = (byte) pck.ReadByte();
+            byte high = (byte) pck.ReadByte();
+            return (ushort) (high * 0x100 + low);
         }
 
         public static string ReadString(MemoryStream pck)
         {
-            byte num2 = (byte) pck.ReadByte();
-            byte[] buffer = new byte[num2];
-            pck.Read(buffer, 0, num2);
-            return Encoding.ASCII.GetString(buffer, 0, num2);
+            byte length = (byte) pck.ReadByte();
+            byte[] buffer = new byte[length];
+            pck.Read(buffer, 0, length);
+            return Encoding.ASCII.GetString(buffer, 0, length);
         }
 
         public static string ReadWNTS(MemoryStream pck)
         {
-            ushort num = ReadRWord(pck);
+            ushort length = ReadRWord(pck);
             string str = "";
-            if (num > 1)
+            if (length > 1)
             {
-                byte[] bytes = new byte[num - 1];
-                pck.Read(bytes, 0, num - 1);
+                byte[] bytes = new byte[length - 1];
+                pck.Read(bytes, 0, length - 1);
                 byte[] dst = Encoding.Convert(Encoding.GetEncoding(ConfigParser.Instance.settings_codepage), Encoding.Unicode, bytes);
                 str = Encoding.Unicode.GetString(dst, 0, dst.Length);
             }
@@ -109,51 +109,51 @@ namespace ZenlaVo.common
 
         public static ushort ReadWord(MemoryStream pck)
         {
-            byte num = (byte) pck.ReadByte();
-            byte num2 = (byte) pck.ReadByte();
-            return (ushort) ((num * 0x100) + num2);
+            byte high = (byte) pck.ReadByte();
+            byte low = (byte) pck.ReadByte();
+            return (ushort) (high * 0x100 + low);
         }
 
         public static string ReadWString(MemoryStream pck)
         {
-            ushort num = ReadWord(pck);
-            byte[] dst = new byte[num];
-            pck.Read(dst, 0, num);
+            ushort length = ReadWord(pck);
+            byte[] dst = new byte[length];
+            pck.Read(dst, 0, length);
             byte[] bytes = Encoding.Convert(Encoding.UTF8, Encoding.Unicode, dst);
             return Encoding.Unicode.GetString(bytes, 0, bytes.Length);
         }
 
         public static void WriteDWord(MemoryStream pck, long Value)
         {
-            ushort num = (ushort) (Value / 0x10000L);
-            ushort num2 = (ushort) (Value - (num * 0x10000));
-            WriteWord(pck, num);
-            WriteWord(pck, num2);
+            ushort high = (ushort) (Value / 0x10000L);
+            ushort low = (ushort) (Value - high * 0x10000);
+            WriteWord(pck, high);
+            WriteWord(pck, low);
         }
 
         public static void WriteDWord(MemoryStream pck, uint Value)
         {
-            ushort num = (ushort) (Value / 0x10000u);
-            ushort num2 = (ushort) (Value - (num * 0x10000));
-            WriteWord(pck, num);
-            WriteWord(pck, num2);
+            ushort high = (ushort) (Value / 0x10000u);
+            ushort low = (ushort) (Value - high * 0x10000);
+            WriteWord(pck, high);
+            WriteWord(pck, low);
         }
 
         public static void WriteRDWord(MemoryStream pck, uint Value)
         {
-            ushort num = (ushort) (Value / 0x10000u);
-            ushort num2 = (ushort) (Value - (num * 0x10000));
-            WriteRWord(pck, num2);
-            WriteRWord(pck, num);
+            ushort high = (ushort) (Value / 0x10000u);
+            ushort low = (ushort) (Value - high * 0x10000);
+            WriteRWord(pck, low);
+            WriteRWord(pck, high);
         }
 
         public static void WriteRWord(MemoryStream pck, ushort Value)
         {
-            byte num = (byte) (((float) Value) / 256f);
-            byte num2 = (byte) (Value - ((ushort) (num * 0x100)));
+            byte high = (byte) (Value / 0x100);
+            byte low = (byte) (Value - high * 0x100);
             byte[] buffer = new byte[2];
-            buffer[1] = num;
-            buffer[0] = num2;
+            buffer[1] = high;
+            buffer[0] = low;
             pck.Write(buffer, 0, 2);
         }
 
@@ -166,9 +166,9 @@ namespace ZenlaVo.common
 
         public static void WriteWord(MemoryStream pck, ushort Value)
         {
-            byte num = (byte) (((float) Value) / 256f);
-            byte num2 = (byte) (Value - ((ushort) (num * 0x100)));
-            byte[] buffer = new byte[] { num, num2 };
+            byte high = (byte) (Value / 0x100);
+            byte low = (byte) (Value - high * 0x100);
+            byte[] buffer = new byte[] { high, low };
             pck.Write(buffer, 0, 2);
         }
     }
