@@ -229,16 +229,15 @@ namespace ZenlaVo.Core
             settings_autostatus_set = 1;
             incomingColor = Color.PaleGreen;
             outgoingColor = Color.MistyRose;
-            ConfigParser m = this;
-            Color[] colorArray2 = new Color[7];
-            colorArray2[0] = Color.LightPink;
-            colorArray2[1] = Color.LightGreen;
-            colorArray2[2] = Color.MistyRose;
-            colorArray2[3] = Color.LightGray;
-            colorArray2[4] = Color.LightGray;
-            colorArray2[5] = Color.Pink;
-            colorArray2[6] = Color.Gainsboro;
-            m.status_colors = colorArray2;
+            Color[] statusColors = new Color[7];
+            statusColors[0] = Color.LightPink;
+            statusColors[1] = Color.LightGreen;
+            statusColors[2] = Color.MistyRose;
+            statusColors[3] = Color.LightGray;
+            statusColors[4] = Color.LightGray;
+            statusColors[5] = Color.Pink;
+            statusColors[6] = Color.Gainsboro;
+            this.status_colors = statusColors;
             this.DeviceID = "";
             this.lang_data = new Hashtable();
             this.plugin_settings = new Hashtable();
@@ -317,10 +316,10 @@ namespace ZenlaVo.Core
                     return string.Empty;
                 }
                 MemoryStream stream = new MemoryStream(Convert.FromBase64String(strEncryptedPass));
-                CryptoStream stream2 = new CryptoStream(stream, rijndael.CreateDecryptor(), CryptoStreamMode.Read);
+                CryptoStream cryptoStream = new CryptoStream(stream, rijndael.CreateDecryptor(), CryptoStreamMode.Read);
                 try
                 {
-                    str = new StreamReader(stream2, Encoding.Unicode).ReadToEnd();
+                    str = new StreamReader(cryptoStream, Encoding.Unicode).ReadToEnd();
                 }
                 catch(Exception)
                 {
@@ -328,7 +327,7 @@ namespace ZenlaVo.Core
                 }
                 finally
                 {
-                    stream2.Close();
+                    cryptoStream.Close();
                     stream.Close();
                 }
             }
@@ -369,12 +368,12 @@ namespace ZenlaVo.Core
                     return string.Empty;
                 }
                 string s = strOpenPass;
-                CryptoStream stream2 = new CryptoStream(stream, rijndael.CreateEncryptor(rijndael.Key, rijndael.IV), CryptoStreamMode.Write);
+                CryptoStream cryptoStream = new CryptoStream(stream, rijndael.CreateEncryptor(rijndael.Key, rijndael.IV), CryptoStreamMode.Write);
                 try
                 {
                     byte[] bytes = Encoding.Unicode.GetBytes(s);
-                    stream2.Write(bytes, 0, bytes.Length);
-                    stream2.FlushFinalBlock();
+                    cryptoStream.Write(bytes, 0, bytes.Length);
+                    cryptoStream.FlushFinalBlock();
                     stream.Position = 0L;
                     byte[] inArray = stream.ToArray();
                     str = Convert.ToBase64String(inArray, 0, inArray.Length);
@@ -385,7 +384,7 @@ namespace ZenlaVo.Core
                 }
                 finally
                 {
-                    stream2.Close();
+                    cryptoStream.Close();
                     stream.Close();
                 }
             }
