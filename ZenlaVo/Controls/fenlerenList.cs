@@ -218,13 +218,13 @@ namespace ZenlaVo.Controls
 		}
 		public fenlerenListItem AddItem(string text, Color color)
 		{
-			fenlerenListItem item1 = new fenlerenListItem(text);
-			item1.imageList = this.imageList;
-			item1.BackColor = color;
-			item1.Font = this.Font;
-			item1.Parent = this;
-			Add(item1);
-			return item1;
+			fenlerenListItem item = new fenlerenListItem(text);
+			item.imageList = this.imageList;
+			item.BackColor = color;
+			item.Font = this.Font;
+			item.Parent = this;
+			Add(item);
+			return item;
 		}
 		public void RemoveItem(int index)
 		{

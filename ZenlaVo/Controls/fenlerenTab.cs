@@ -363,8 +363,6 @@ namespace ZenlaVo.Controls
 			{
 				this.Controls.Remove(selected.tabsheet);
 			}
-			fenlerenTabItem item1 = (fenlerenTabItem)sender;
-
 			if (this.selected != null)
 			{
 				this.selected.selected = false;
@@ -372,7 +370,7 @@ namespace ZenlaVo.Controls
 
 			OnBeforeSelectedIndexChanged(sender, EventArgs.Empty);
 
-			this.selected = item1;
+			this.selected = (fenlerenTabItem)sender;
 			this.selected.selected = e.selected;
 			if (selected != null)
 			{

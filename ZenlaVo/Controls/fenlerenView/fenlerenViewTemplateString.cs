@@ -66,7 +66,7 @@ private int AddBlock(ImgsViewBlockCollection coll,string lb,
 				// cnt is the index of the first block on the current line. The height-raising
 				// loops stretch blocks from there to the end.
 				int cnt = res.Count;
-				String[] str1 = s1.Split(' ');
+				String[] words = s1.Split(' ');
 				int i=0;
 				string s2=String.Empty;
 				string s3=String.Empty;
@@ -81,11 +81,11 @@ private int AddBlock(ImgsViewBlockCollection coll,string lb,
 				int modleft1=l1;
 				int maxleft2=_width;
 				
-				while (i<str1.Length)
+				while (i<words.Length)
 				{
-					// The CRLF is removed only from the copy used for measuring. str1[i] keeps it
+					// The CRLF is removed only from the copy used for measuring. words[i] keeps it
 					// so the line-break checks below can still find it.
-					String s5 = str1[i].Replace("\r\n","");
+					String s5 = words[i].Replace("\r\n","");
 					if (s5=="")
 					{
 						i++;
@@ -118,17 +118,17 @@ private int AddBlock(ImgsViewBlockCollection coll,string lb,
 					// slot after it, so it stays a word of its own.
 					// The current word keeps only its text plus "\r\n", which the fit branch later
 					// turns into a line break.
-					int ck1 = str1[i].IndexOf("\r\n");
+					int ck1 = words[i].IndexOf("\r\n");
 					if (ck1 != -1)
 					{
-						String[] newstr1 = new String[str1.Length+1];
-						Array.Copy(str1,newstr1,i+1);
-						Array.Copy(str1,i+1,newstr1,i+2,str1.Length-i-1);
-						str1 = newstr1;
+						String[] newWords = new String[words.Length+1];
+						Array.Copy(words,newWords,i+1);
+						Array.Copy(words,i+1,newWords,i+2,words.Length-i-1);
+						words = newWords;
 						
-						str1[i+1] = str1[i].Substring(ck1+2);
-						str1[i] = str1[i].Substring(0,ck1)+"\r\n";
-					    s5 = str1[i].Replace("\r\n","");
+						words[i+1] = words[i].Substring(ck1+2);
+						words[i] = words[i].Substring(0,ck1)+"\r\n";
+					    s5 = words[i].Replace("\r\n","");
 					}
 
 					// Example: with maxleft2 = 100, "hello " measures 40 and fits. Adding "world"
@@ -173,7 +173,7 @@ private int AddBlock(ImgsViewBlockCollection coll,string lb,
 							// The word alone is wider than the free space. Characters are added
 							// one by one until the measured width reaches maxleft2 or the word
 							// ends. That prefix becomes a block, and the rest is written back to
-							// str1[i] for the next line.
+							// words[i] for the next line.
 							maxleft2 = _width - modleft1;
 							s2 = s3;
 							String sx1 = s5[0].ToString();
@@ -186,7 +186,7 @@ private int AddBlock(ImgsViewBlockCollection coll,string lb,
 								f10 = g.MeasureString(sx1,this._basefont);
 							}
 							s3 = String.Concat(s3,s5.Substring(0,j1));
-							str1[i] = s5.Substring(j1);
+							words[i] = s5.Substring(j1);
 							// If the split piece is taller than the line so far, every block
 							// already on this line is stretched to the new height.
 							if (f10.Height > maxh)
@@ -210,9 +210,9 @@ private int AddBlock(ImgsViewBlockCollection coll,string lb,
 					else 
 					{
 						// проверим на единственность конца строки
-						int c = str1[i].IndexOf ("\r\n");
-						// After the split above, str1[i] is "text\r\n", so c equals s5.Length. The
-						// whole text closes the line, str1[i] becomes "" and i advances.
+						int c = words[i].IndexOf ("\r\n");
+						// After the split above, words[i] is "text\r\n", so c equals s5.Length. The
+						// whole text closes the line, words[i] becomes "" and i advances.
 						if (c != -1)
 						{
 							if (fsz.Height > maxh)
@@ -221,7 +221,7 @@ private int AddBlock(ImgsViewBlockCollection coll,string lb,
 								for(int j=cnt;j<res.Count;j++)
 									res[j].ClientRectangle.Height = maxh;
 							}
-							str1[i] = s5.Substring(c);
+							words[i] = s5.Substring(c);
 							s3+=s5.Substring(0,c);
 							AddBlock(res,s3,modleft1,modtop,maxh,_width-modleft1);
 							cnt = res.Count;
@@ -231,7 +231,7 @@ private int AddBlock(ImgsViewBlockCollection coll,string lb,
 	  						s3 = String.Empty;
  							s2 = String.Empty;
 							maxh = 0;		
-							if (str1[i] == String.Empty) 
+							if (words[i] == String.Empty) 
 							{
 								i++;
 							}

@@ -78,10 +78,10 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 					s1 = TagProcess(s1);
 				}
 				int cnt = res.Count;
-				string[] str1 = s1.Split(' ');
-				// str1cnt is fixed before the loop because, unlike the base class, this loop never
+				string[] words = s1.Split(' ');
+				// wordCount is fixed before the loop because, unlike the base class, this loop never
 				// grows the array.
-				int str1cnt = str1.Length;
+				int wordCount = words.Length;
 				int i=0;
 				int j;
 				string s2=string.Empty;
@@ -94,9 +94,9 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 				int modleft1=l1;
 				int maxleft2=_width;
 				
-				while (i<str1.Length)
+				while (i<words.Length)
 				{
-					String s5 = str1[i].Replace("\r\n","");
+					String s5 = words[i].Replace("\r\n","");
 					// Trimming also removes the leading space that the image branch adds to the
 					// word after an image.
 					s5 = s5.Trim();
@@ -181,7 +181,7 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 						// The next word gets a leading space so its text is separated from the
 						// image. Trim at the top of the loop removes it when the word is itself an
 						// image or a tag.
-						if (i<str1cnt) str1[i] = " "+str1[i];
+						if (i<wordCount) words[i] = " "+words[i];
 					}
 					else
 					{
@@ -220,7 +220,7 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 							else 
 							{
 								// The word alone is too wide, so it is cut at the last character
-								// that fits. The remainder goes back into str1[i] for the next
+								// that fits. The remainder goes back into words[i] for the next
 								// line.
 								maxleft2 = _width - modleft1;
 								s2 = s3;
@@ -237,7 +237,7 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 								// вошел в строку потом
 								j1--;
 								s3 = String.Concat(s3,s5.Substring(0,j1));
-								str1[i] = s5.Substring(j1);
+								words[i] = s5.Substring(j1);
 								if (f10.Height > maxh)
 								{
 									maxh = (int)f10.Height;
@@ -258,10 +258,10 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 						else 
 						{
 							// проверим на единственность конца строки
-							int c = str1[i].TrimStart(' ').IndexOf ("\r\n");
+							int c = words[i].TrimStart(' ').IndexOf ("\r\n");
 							// c is found past the space put after an image. The text before the break closes
 							// the line, and the word after the break, further breaks kept, is written
-							// back to str1[i]. i is not advanced, so that part is laid out on the next line.
+							// back to words[i]. i is not advanced, so that part is laid out on the next line.
 							if (c != -1)
 							{
 								if (fsz.Height > maxh)
@@ -270,7 +270,7 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 									for(j=cnt;j<res.Count;j++)
 										res[j].ClientRectangle.Height = maxh;
 								}
-								str1[i] = str1[i].TrimStart(' ').Substring(c + 2);
+								words[i] = words[i].TrimStart(' ').Substring(c + 2);
 								s3+=s5.Substring(0,c);
 								AddBlock(res,s3,modleft1,modtop,maxh,_width-modleft1);
 								cnt = res.Count;
@@ -349,8 +349,8 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 			// A space is put after every CRLF, so the line break always ends a word and is not
 			// glued to the next one.
 			string s6=s1.Replace("\r\n","\r\n ");
-			String[] str1 = s6.Split(' ');
-			int str1cnt = str1.Length;
+			String[] words = s6.Split(' ');
+			int wordCount = words.Length;
 			int i=0;
 			int modleft=0;
 			int modtop=0;
@@ -364,9 +364,9 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 			// dx1 is the width of one space. It is added after each word block.
 			SizeF size1 = g.MeasureString(" ",this._basefont);
 			int dx1=(int)size1.Width;
-			while (i<str1cnt)
+			while (i<wordCount)
 			{
-				String s5 = str1[i].Replace("\r\n","");
+				String s5 = words[i].Replace("\r\n","");
 				if (s5 == "") 
 				{
 					i++;
@@ -441,14 +441,14 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 						modleft1 = l1;
 						maxleft2 = _width;
 						modleft+=modtop;
-						// The cut-off remainder stays in str1[i] and is laid out at the start of
+						// The cut-off remainder stays in words[i] and is laid out at the start of
 						// the next line.
-						str1[i] = str1[i].Substring(s5.Length);
+						words[i] = words[i].Substring(s5.Length);
 						continue;
 					}
 
 					// A CRLF in the original token ends the line after this word's block.
-					int t2 = (str1[i].IndexOf("\r\n"));
+					int t2 = (words[i].IndexOf("\r\n"));
 					blockid = AddBlock(res,s5,modleft1,modleft,modtop,(int)fsz.Width+dx1);
 					res[blockid].HOffset = 0;
 					modleft1+=(int)fsz.Width+dx1;
@@ -481,8 +481,8 @@ protected int AddBlock(ImgsViewBlockCollection coll,string lb,
 			int j,i;
 			if (word.IndexOf("*IMG") == 0)
 			{	
-				string[] str1 =  (word.Substring(4)).Split(',');
-				if (str1.Length >= 2 && int.TryParse(str1[0], out j) && int.TryParse(str1[1], out i))
+				string[] coords = word.Substring(4).Split(',');
+				if (coords.Length >= 2 && int.TryParse(coords[0], out j) && int.TryParse(coords[1], out i))
 					return new Rectangle( this.images_height*j,this.images_height*i,this.images_height,this.images_height); 
 			}
 			int En = resolv.CheckWord(word.Trim());
