@@ -82,8 +82,10 @@ static class Program
             s.Close();
             if (ss.U != null)
             {
-                lock (Lock) if (ss.U.Session == ss) ss.U.Session = null;
-                Announce(ss.U);
+                bool live;
+                lock (Lock) { live = ss.U.Session == ss; if (live) ss.U.Session = null; }
+                // a session that a new login replaced changes nothing its watchers see
+                if (live) Announce(ss.U);
             }
         }
     }
